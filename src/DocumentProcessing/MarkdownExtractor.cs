@@ -29,7 +29,8 @@ public class MarkdownExtractor : IDocumentTextExtractor, ITransientDependency
         var pipeline = new MarkdownPipelineBuilder().Build();
         var html = Markdown.ToHtml(markdown, pipeline);
 
-        // A non-greedy tag strip; HTML entities such as &amp; stay encoded in the output.
-        return System.Text.RegularExpressions.Regex.Replace(html, "<.*?>", String.Empty);
+        // A non-greedy tag strip; HTML entities such as &amp; are then decoded back to text.
+        return System.Net.WebUtility.HtmlDecode(
+            System.Text.RegularExpressions.Regex.Replace(html, "<.*?>", String.Empty));
     }
 }

@@ -102,9 +102,8 @@ namespace Ixtetor.AIManagement.Rag
                     return $"The vector store is not configured for workspace '{WorkspaceName}'. Please configure a vector store provider (e.g., MongoDB or Pgvector) in the workspace settings before using document search.";
                 }
 
-                // The token passed to SearchAsync is not forwarded; GetCancellationToken() with no
-                // argument always falls back to the provider's ambient token.
-                var result = await RagService.GetContextAsync(workspace.Id, ragQuery, TopK, GetCancellationToken())
+                // The caller's token is forwarded; without one, the provider's ambient token is used.
+                var result = await RagService.GetContextAsync(workspace.Id, ragQuery, TopK, GetCancellationToken(cancellationToken))
                     .ConfigureAwait(false);
 
                 // RagService also returns HasContext = false when it catches an error, so this
