@@ -116,8 +116,10 @@ public class DocumentProcessingManager : DomainService
                     currentChunk.Append(overlap);
                 }
 
-                // Split the large paragraph into chunks of ~1000 chars with overlap
-                var largeParagraphChunks = SplitLargeParagraph(paragraph, 1000);
+                // Split the large paragraph, after any overlap in the buffer, into chunks of ~1000
+                // chars with overlap; the buffer is then empty for the next paragraph
+                var largeParagraphChunks = SplitLargeParagraph(currentChunk + paragraph, 1000);
+                currentChunk.Clear();
                 foreach (var subChunk in largeParagraphChunks)
                 {
                     chunks.Add(new DocumentChunk(

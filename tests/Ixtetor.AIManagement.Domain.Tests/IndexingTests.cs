@@ -63,6 +63,12 @@ public class IndexingTests(OllamaStandIn ollama) : IClassFixture<OllamaStandIn>,
 
         Assert.Equal(2, (await _app.Get<IDocumentChunkRepository>().GetByDataSourceIdAsync(text.Id)).Count);
         Assert.Equal(3, (await VectorContentsAsync(workspace)).Count);
+
+        // A paragraph over 1000 characters after a shorter one: no chunk repeats the shorter one at the end.
+        var lines = string.Join("\n", Enumerable.Repeat(new string('b', 99), 12));
+        var mixed = await IndexAsync(workspace, "c.txt", "text/plain", Encoding.UTF8.GetBytes($"{new string('a', 300)}\n\n{lines}\n\n{new string('c', 100)}"));
+        var contents = (await _app.Get<IDocumentChunkRepository>().GetByDataSourceIdAsync(mixed.Id)).OrderBy(c => c.ChunkIndex).Select(c => c.Content).ToList();
+        Assert.Equal((4, new string('a', 300), new string('c', 100)), (contents.Count, contents[0], contents[^1]));
     }
 
     [Fact]
