@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Ixtetor.AIManagement.Factory;
 using Ixtetor.Vcp;
+using Ixtetor.Vcp.Caching;
 using Ixtetor.Vcp.Domain.Services;
 
 namespace Ixtetor.AIManagement.Workspaces;
@@ -77,6 +80,11 @@ public class ApplicationWorkspaceManager : DomainService
             throw new BusinessException("AIManagement:WorkspaceNameAlreadyExists")
                 .WithData("Name", newName);
         }
+
+        // The change event carries only the new name, so the configuration cached under the old
+        // one is evicted here.
+        await LazyServiceProvider.GetRequiredService<IDistributedCache<ChatClientCreationConfiguration>>()
+            .RemoveAsync(WorkspaceConfigurationCacheKeyGenerator.Create(ApplicationInfoAccessor.ApplicationName, workspace.Name));
 
         // SetName still rejects blank names and names containing spaces.
         workspace.SetName(newName);

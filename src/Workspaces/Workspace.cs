@@ -15,7 +15,7 @@ namespace Ixtetor.AIManagement.Workspaces;
 public class Workspace : AuditedAggregateRoot<Guid>
 {
     /// <summary>
-    /// Together with Name, this forms the configuration cache key.
+    /// The owning application. The configuration cache key holds the reading application's name instead.
     /// </summary>
     public string ApplicationName { get; set; }
 

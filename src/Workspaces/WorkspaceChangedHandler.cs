@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Ixtetor.AIManagement.Factory;
+using Ixtetor.Vcp;
 using Ixtetor.Vcp.Caching;
 using Ixtetor.Vcp.DependencyInjection;
 using Ixtetor.Vcp.Domain.Entities.Events;
@@ -16,17 +17,19 @@ public class WorkspaceChangedHandler
       ITransientDependency
 {
     private readonly IDistributedCache<ChatClientCreationConfiguration> _cache;
+    private readonly IApplicationInfoAccessor _applicationInfoAccessor;
 
-    public WorkspaceChangedHandler(IDistributedCache<ChatClientCreationConfiguration> cache)
+    public WorkspaceChangedHandler(IDistributedCache<ChatClientCreationConfiguration> cache, IApplicationInfoAccessor applicationInfoAccessor)
     {
         _cache = cache;
+        _applicationInfoAccessor = applicationInfoAccessor;
     }
 
     public Task HandleEventAsync(EntityChangedEventData<Workspace> eventData)
     {
-        // A null application name maps to an empty string, as CreateAsync stores it.
+        // The key is built as WorkspaceConfigurationStore builds it, from the reading application's name.
         return _cache.RemoveAsync(WorkspaceConfigurationCacheKeyGenerator.Create(
-            eventData.Entity.ApplicationName ?? string.Empty,
+            _applicationInfoAccessor.ApplicationName,
             eventData.Entity.Name));
     }
 }

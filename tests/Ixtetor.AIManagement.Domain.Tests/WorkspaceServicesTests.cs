@@ -52,13 +52,19 @@ public class WorkspaceServicesTests
 
         workspace.ModelName = "gpt-2";
         workspace.EmbedderProvider = "Ollama";
+        workspace.ApplicationName = "Other";
         Assert.Equal("gpt", (await store.GetOrNullAsync<ChatUser>())!.ModelName);
         await repository.UpdateAsync(workspace);
         var changed = await store.GetOrNullAsync<ChatUser>();
         Assert.Equal(("gpt-2", true), (changed!.ModelName, changed.HasEmbedderConfiguration));
 
-        await repository.DeleteAsync(workspace);
+        await manager.SetNameAsync(workspace, "renamed");
+        await repository.UpdateAsync(workspace);
         Assert.Null(await store.GetOrNullAsync("chat"));
+        Assert.Equal(workspace.Id, (await store.GetOrNullAsync("renamed"))!.WorkspaceId);
+
+        await repository.DeleteAsync(workspace);
+        Assert.Null(await store.GetOrNullAsync("renamed"));
     }
 
     [Fact]
