@@ -7,12 +7,12 @@ namespace Ixtetor.AIManagement.ApplicationWorkspaceProviders;
 
 public class ApplicationAIProviderManager : DomainService
 {
-    protected IRepository<ApplicationAIProvider, Guid> ApplicationWorkspaceProviderRepository { get; }
+    protected IRepository<ApplicationAIProvider, Guid> ApplicationAIProviderRepository { get; }
 
     public ApplicationAIProviderManager(
-        IRepository<ApplicationAIProvider, Guid> applicationWorkspaceProviderRepository)
+        IRepository<ApplicationAIProvider, Guid> applicationAIProviderRepository)
     {
-        ApplicationWorkspaceProviderRepository = applicationWorkspaceProviderRepository;
+        ApplicationAIProviderRepository = applicationAIProviderRepository;
     }
 
     /// <summary>
@@ -24,11 +24,11 @@ public class ApplicationAIProviderManager : DomainService
         string[] supportedEmbedderProviders = null,
         string[] supportedVectorStoreProviders = null)
     {
-        var applicationAIProvider = await ApplicationWorkspaceProviderRepository.FindAsync(x => x.ApplicationName == applicationName);
+        var applicationAIProvider = await ApplicationAIProviderRepository.FindAsync(x => x.ApplicationName == applicationName);
 
         if (applicationAIProvider == null)
         {
-            await ApplicationWorkspaceProviderRepository.InsertAsync(
+            await ApplicationAIProviderRepository.InsertAsync(
                 new ApplicationAIProvider(applicationName, supportedProviders, supportedEmbedderProviders, supportedVectorStoreProviders),
                 autoSave: true
             );
@@ -45,7 +45,7 @@ public class ApplicationAIProviderManager : DomainService
             if (supportedVectorStoreProviders is not null)
                 applicationAIProvider.SetVectorStoreProviders(supportedVectorStoreProviders);
 
-            await ApplicationWorkspaceProviderRepository.UpdateAsync(applicationAIProvider, autoSave: true);
+            await ApplicationAIProviderRepository.UpdateAsync(applicationAIProvider, autoSave: true);
         }
     }
 

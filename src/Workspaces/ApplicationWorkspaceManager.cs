@@ -47,8 +47,8 @@ public class ApplicationWorkspaceManager : DomainService
 
         // Name uniqueness is checked before anything is built, so a taken name never yields a
         // workspace object.
-        var existingChatClient = await WorkspaceRepository.FindByNameAsync(name);
-        if (existingChatClient != null)
+        var existingWorkspace = await WorkspaceRepository.FindByNameAsync(name);
+        if (existingWorkspace != null)
         {
             throw new BusinessException("AIManagement:WorkspaceNameAlreadyExists")
                 .WithData("Name", name);
@@ -74,8 +74,8 @@ public class ApplicationWorkspaceManager : DomainService
             return;
         }
 
-        var existingChatClient = await WorkspaceRepository.FindByNameAsync(newName);
-        if (existingChatClient != null)
+        var existingWorkspace = await WorkspaceRepository.FindByNameAsync(newName);
+        if (existingWorkspace != null)
         {
             throw new BusinessException("AIManagement:WorkspaceNameAlreadyExists")
                 .WithData("Name", newName);
@@ -133,7 +133,7 @@ public class ApplicationWorkspaceManager : DomainService
     {
         // System workspaces start with no provider or model. IsActive is forced true here,
         // overriding the constructor's inactive default for system workspaces.
-        var chatClient = new Workspace(
+        var systemWorkspace = new Workspace(
             name: workspace.Name,
             isSystem: true
         )
@@ -142,7 +142,7 @@ public class ApplicationWorkspaceManager : DomainService
             ApplicationName = applicationName
         };
 
-        await WorkspaceRepository.InsertAsync(chatClient);
+        await WorkspaceRepository.InsertAsync(systemWorkspace);
     }
 
     protected virtual async Task UpdateExistingAsync(

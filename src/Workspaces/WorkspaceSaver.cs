@@ -14,17 +14,17 @@ namespace Ixtetor.AIManagement.Workspaces;
 public class WorkspaceSaver : IWorkspaceSaver, ITransientDependency
 {
     public ApplicationWorkspaceManager ApplicationWorkspaceManager { get; }
-    protected ApplicationAIProviderManager ApplicationWorkspaceProviderManager { get; }
+    protected ApplicationAIProviderManager ApplicationAIProviderManager { get; }
     protected ILogger<WorkspaceSaver> Logger { get; }
 
     public WorkspaceSaver(
         ApplicationWorkspaceManager applicationWorkspaceManager, 
-        ApplicationAIProviderManager applicationWorkspaceProviderManager, 
+        ApplicationAIProviderManager applicationAIProviderManager, 
         ILogger<WorkspaceSaver> logger)
     {
         ApplicationWorkspaceManager = applicationWorkspaceManager;
 
-        ApplicationWorkspaceProviderManager = applicationWorkspaceProviderManager;
+        ApplicationAIProviderManager = applicationAIProviderManager;
         Logger = logger;
     }
 
@@ -40,7 +40,7 @@ public class WorkspaceSaver : IWorkspaceSaver, ITransientDependency
         IEnumerable<string>? supportedVectorStoreProviders = null)
     {
         // Providers are updated even when no workspaces are given.
-        await ApplicationWorkspaceProviderManager.UpdateProvidersAsync(
+        await ApplicationAIProviderManager.UpdateProvidersAsync(
             applicationName, 
             supportedProviders.ToArray(),
             supportedEmbedderProviders?.ToArray(),

@@ -21,11 +21,11 @@ public class WorkspaceConfigurationStore :
     protected IApplicationInfoAccessor ApplicationInfoAccessor { get; }
 
     public WorkspaceConfigurationStore(
-        IWorkspaceRepository chatClientRepository,
+        IWorkspaceRepository workspaceRepository,
         IDistributedCache<ChatClientCreationConfiguration> singleItemCache,
         IApplicationInfoAccessor applicationInfoAccessor)
     {
-        WorkspaceRepository = chatClientRepository;
+        WorkspaceRepository = workspaceRepository;
         SingleItemCache = singleItemCache;
         ApplicationInfoAccessor = applicationInfoAccessor;
     }
@@ -58,8 +58,8 @@ public class WorkspaceConfigurationStore :
 
     private async Task<ChatClientCreationConfiguration?> GetFromRepositoryAsync(string name)
     {
-        var chatClient = await WorkspaceRepository.FindByNameAsync(name);
-        if (chatClient is null)
+        var workspace = await WorkspaceRepository.FindByNameAsync(name);
+        if (workspace is null)
         {
             // An unknown name yields null, not an exception.
             return null;
@@ -69,20 +69,20 @@ public class WorkspaceConfigurationStore :
         // flags a non-null embedder provider, and a null provider becomes an empty string.
         return new ChatClientCreationConfiguration
         {
-            WorkspaceId = chatClient.Id,
-            Name = chatClient.Name,
-            Provider = chatClient.Provider ?? string.Empty,
-            ApiKey = chatClient.ApiKey,
-            ModelName = chatClient.ModelName,
-            SystemPrompt = chatClient.SystemPrompt,
-            Temperature = chatClient.Temperature,
-            ApiBaseUrl = chatClient.ApiBaseUrl,
-            Description = chatClient.Description,
-            IsActive = chatClient.IsActive,
-            IsSystem = chatClient.IsSystem,
-            OverrideSystemConfiguration = chatClient.OverrideSystemConfiguration,
-            RequiredPermissionName = chatClient.RequiredPermissionName,
-            HasEmbedderConfiguration = chatClient.EmbedderProvider is not null,
+            WorkspaceId = workspace.Id,
+            Name = workspace.Name,
+            Provider = workspace.Provider ?? string.Empty,
+            ApiKey = workspace.ApiKey,
+            ModelName = workspace.ModelName,
+            SystemPrompt = workspace.SystemPrompt,
+            Temperature = workspace.Temperature,
+            ApiBaseUrl = workspace.ApiBaseUrl,
+            Description = workspace.Description,
+            IsActive = workspace.IsActive,
+            IsSystem = workspace.IsSystem,
+            OverrideSystemConfiguration = workspace.OverrideSystemConfiguration,
+            RequiredPermissionName = workspace.RequiredPermissionName,
+            HasEmbedderConfiguration = workspace.EmbedderProvider is not null,
         };
     }
 }
