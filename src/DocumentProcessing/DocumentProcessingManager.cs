@@ -182,26 +182,26 @@ public class DocumentProcessingManager : DomainService
     protected virtual List<string> SplitLargeParagraph(string paragraph, int chunkSize)
     {
         var result = new List<string>();
-        var words = paragraph.Split(new[] { "\n", "\\n" }, StringSplitOptions.None);
+        var lines = paragraph.Split(new[] { "\n", "\\n" }, StringSplitOptions.None);
         var current = new System.Text.StringBuilder();
 
-        foreach (var word in words)
+        foreach (var line in lines)
         {
-            if (current.Length + word.Length > chunkSize && current.Length > 0)
+            if (current.Length + line.Length > chunkSize && current.Length > 0)
             {
                 result.Add(current.ToString().Trim());
                 current.Clear();
                 
                 // Add overlap
-                var overlap = result.Last();
+                var previousPiece = result.Last();
                 // A previous piece of 50 characters or fewer carries no overlap.
-                if (overlap.Length > 50)
+                if (previousPiece.Length > 50)
                 {
-                    current.Append(overlap.Substring(overlap.Length - 50));
+                    current.Append(previousPiece.Substring(previousPiece.Length - 50));
                 }
             }
 
-            current.Append(word).Append("\n");
+            current.Append(line).Append("\n");
         }
 
         if (current.Length > 0)

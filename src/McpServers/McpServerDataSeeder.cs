@@ -244,7 +244,7 @@ public class McpServerDataSeeder : IMcpServerDataSeeder, ITransientDependency
 
         // This object is passed in the headers slot of the HTTP transport, so the auth block is
         // stored as the server's headers JSON.
-        var environmentVariables = new
+        var headers = new
         {
             auth = new
             {
@@ -258,7 +258,7 @@ public class McpServerDataSeeder : IMcpServerDataSeeder, ITransientDependency
             gmailServer,
             McpServerTransportType.StreamableHttp,
             "https://gmail.googleapis.com/mcp",
-            JsonSerializer.Serialize(environmentVariables));
+            JsonSerializer.Serialize(headers));
 
         await McpServerRepository.InsertAsync(gmailServer);
     }
