@@ -99,7 +99,7 @@ public class IndexDocumentJob(
             var texts = chunks.Select(c => c.Content).ToList();
 
             // Generate embeddings in batches of 50
-            var allEmbeddings = new List<Microsoft.Extensions.AI.Embedding<float>>();
+            var embeddings = new List<Microsoft.Extensions.AI.Embedding<float>>();
             const int batchSize = 50;
 
             // Example: 120 chunks give batches of 50, 50 and 20, logged as batches 1 to 3 with the
@@ -109,7 +109,7 @@ public class IndexDocumentJob(
             {
                 var batch = texts.Skip(i).Take(batchSize).ToList();
                 var batchEmbeddings = await embeddingGenerator.GenerateAsync(batch);
-                allEmbeddings.AddRange(batchEmbeddings);
+                embeddings.AddRange(batchEmbeddings);
 
                 Logger.LogInformation(
                     "Generated embeddings for batch {BatchNumber} ({StartIndex}-{EndIndex} of {TotalChunks} chunks)",
@@ -118,7 +118,6 @@ public class IndexDocumentJob(
 
             // This assumes the generator returns exactly one embedding per input, in input order.
             // A shorter result would make embeddings[i] throw further down.
-            var embeddings = allEmbeddings.ToList();
 
             // Store each chunk's embedding in vector store
             for (int i = 0; i < chunks.Count; i++)

@@ -63,9 +63,7 @@ namespace Ixtetor.AIManagement.Rag
             try
             {
                 // Validate input
-                var ragQuery = string.IsNullOrWhiteSpace(query) ? (string?)null : query;
-
-                if (string.IsNullOrWhiteSpace(ragQuery))
+                if (string.IsNullOrWhiteSpace(query))
                 {
                     return "No query provided. Please provide a specific query to search the workspace.";
                 }
@@ -103,14 +101,14 @@ namespace Ixtetor.AIManagement.Rag
                 }
 
                 // The caller's token is forwarded; without one, the provider's ambient token is used.
-                var result = await RagService.GetContextAsync(workspace.Id, ragQuery, TopK, GetCancellationToken(cancellationToken))
+                var result = await RagService.GetContextAsync(workspace.Id, query, TopK, GetCancellationToken(cancellationToken))
                     .ConfigureAwait(false);
 
                 // RagService also returns HasContext = false when it catches an error, so this
                 // message covers search failures as well as genuinely empty results.
                 if (!result.HasContext)
                 {
-                    Logger.LogInformation("No relevant context found for workspace {WorkspaceName} with query: {Query}", WorkspaceName, ragQuery);
+                    Logger.LogInformation("No relevant context found for workspace {WorkspaceName} with query: {Query}", WorkspaceName, query);
                     return $"No relevant documents found in workspace '{WorkspaceName}' for this query. " +
                            $"This could mean: 1) No documents have been uploaded yet, 2) The uploaded documents don't contain information related to your query, or 3) The documents haven't been indexed yet. Try rephrasing your query or upload relevant documents.";
                 }

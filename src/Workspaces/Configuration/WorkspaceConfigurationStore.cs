@@ -40,12 +40,10 @@ public class WorkspaceConfigurationStore :
             ApplicationInfoAccessor.ApplicationName,
             name);
 
-        var result = await SingleItemCache.GetOrAddAsync(cacheKey, async () =>
+        return await SingleItemCache.GetOrAddAsync(cacheKey, async () =>
         {
             return await GetFromRepositoryAsync(name);
         });
-
-        return result;
     }
 
     public Task<ChatClientCreationConfiguration?> GetOrNullAsync<T>()
