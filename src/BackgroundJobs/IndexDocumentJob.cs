@@ -152,7 +152,7 @@ public class IndexDocumentJob(
                 "Successfully indexed document {DataSourceId}: {ChunkCount} chunks created and embedded",
                 args.DataSourceId, chunks.Count);
         }
-        catch (System.Exception ex)
+        catch (Exception ex)
         {
             // Log error with full context
             Logger.LogError(ex,
@@ -182,12 +182,12 @@ public class IndexDocumentJob(
     /// Gets the most useful error description for persistence.
     /// Prefers the root cause message over generic aggregate wrapper text.
     /// </summary>
-    protected virtual string GetBestErrorMessage(System.Exception exception, string convertedMessage)
+    protected virtual string GetBestErrorMessage(Exception exception, string convertedMessage)
     {
         // Generic AggregateException text is treated as uninformative, so the search falls back to
         // the root cause.
         if (!string.IsNullOrWhiteSpace(convertedMessage) 
-            && !string.Equals(convertedMessage, "One or more errors occurred.", System.StringComparison.Ordinal))
+            && !string.Equals(convertedMessage, "One or more errors occurred.", StringComparison.Ordinal))
         {
             return convertedMessage;
         }
@@ -195,7 +195,7 @@ public class IndexDocumentJob(
         var current = exception;
         // Only single-inner aggregates are unwrapped. An aggregate holding several errors stays as
         // it is.
-        while (current is System.AggregateException { InnerExceptions.Count: 1 } aggregateException)
+        while (current is AggregateException { InnerExceptions.Count: 1 } aggregateException)
         {
             current = aggregateException.InnerExceptions[0];
         }
@@ -204,7 +204,7 @@ public class IndexDocumentJob(
         // generic. It stops at the first meaningful message or at the innermost exception.
         while (current.InnerException is not null
             && (string.IsNullOrWhiteSpace(current.Message)
-                || string.Equals(current.Message, "One or more errors occurred.", System.StringComparison.Ordinal)))
+                || string.Equals(current.Message, "One or more errors occurred.", StringComparison.Ordinal)))
         {
             current = current.InnerException;
         }
@@ -234,5 +234,5 @@ public class IndexDocumentJob(
 
 public class IndexDocumentJobArgs
 {
-    public System.Guid DataSourceId { get; set; }
+    public Guid DataSourceId { get; set; }
 }

@@ -146,7 +146,7 @@ public class McpServerConfigurationStore : IMcpServerConfigurationStore, ITransi
         {
             try
             {
-                return System.Text.Json.JsonSerializer.Deserialize<List<string>>(json);
+                return JsonSerializer.Deserialize<List<string>>(json);
             }
             catch
             {
@@ -171,7 +171,7 @@ public class McpServerConfigurationStore : IMcpServerConfigurationStore, ITransi
 
         try
         {
-            return System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(json);
+            return JsonSerializer.Deserialize<Dictionary<string, string>>(json);
         }
         catch
         {
