@@ -35,8 +35,8 @@ public class WorkspaceMcpServer : CreationAuditedEntity
         Guid mcpServerId,
         bool isEnabled = true)
     {
-        // In the shown code, only Workspace.AddMcpServerConnection calls this, and it rejects a
-        // duplicate server id first.
+        // Only Workspace.AddMcpServerConnection calls this, and it rejects a duplicate server id
+        // first.
         WorkspaceId = workspaceId;
         McpServerId = mcpServerId;
         IsEnabled = isEnabled;
